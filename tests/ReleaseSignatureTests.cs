@@ -72,7 +72,7 @@ namespace ObvaLin
             Assert.False(VerifyWithKey("1.2.3", Sha, 0, Setup, Sign("1.2.3", Sha, 0, Setup)));
 
             string sig = Sign("1.2.3", Sha, 1048576, Setup);
-            Assert.False(VerifyWithKey("1.2.3", Sha, 1048576, Setup, new string('A', 2052)));
+            Assert.False(VerifyWithKey("1.2.3", Sha, 1048576, Setup, sig + new string(' ', 2048)));
             Assert.False(VerifyWithKey("1.2.3", Sha, 1048576, Setup, "not base64!"));
             Assert.False(VerifyWithKey("1.2.3", Sha, 1048576, Setup, Convert.ToBase64String(new byte[Public.Modulus.Length - 1])));
             Assert.False(ReleaseSignature.Verify("1.2.3", Sha, 1048576, Setup, sig, null, Public.Exponent));
